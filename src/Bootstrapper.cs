@@ -2,9 +2,9 @@ namespace elvoTor;
 
 using System;
 using System.Windows;
-using elvoTor.Events.Events.BootstrapperEvents;
+using static elvoTor.Events.Events.BootstrapperEvents;
 using MahApps.Metro;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using Prism.Unity;
 

@@ -1,7 +1,6 @@
 #region Using directives
 using elvoTor.Constants;
-using elvoTor.Events.Events;
-using elvoTor.Helper;
+using static elvoTor.Events.Events;
 using elvoTor.Models;
 using Prism.Commands;
 using Prism.Mvvm;

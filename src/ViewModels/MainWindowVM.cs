@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using elvoTor.Events.Events;
+using static elvoTor.Events.Events;
 using Prism.Commands;
 using Prism.Mvvm;
 using elvoTor.Views;

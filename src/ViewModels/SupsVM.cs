@@ -3,7 +3,6 @@ using System;
 using System.Reflection;
 using System.Windows;
 using elvoTor.Constants;
-using elvoTor.Helper;
 using elvoTor.Models;
 using Prism.Commands;
 using Prism.Mvvm;
