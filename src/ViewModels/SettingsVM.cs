@@ -28,7 +28,7 @@ namespace elvoTor.ViewModels
     private string _TimeUnitBackup = "Hours";
     // Index values for the comboboxes
     private int _CmbTimeUnitSelectedIndex = 1;
-    private int _CmbBackupTimeUnitSelectedIndex = 2;
+    private int _CmbBackupTimeUnitSelectedIndex = 1;
     // File name output
     const string _fileName = "elvoTor";
     // Strings to compare
