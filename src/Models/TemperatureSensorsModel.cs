@@ -122,8 +122,6 @@ namespace elvoTor.Models
                 Serial = MyDallas18B25.Serial;
                 Firmware = MyDallas18B25.Firmware;
                 DtTemperatureSensors = MyDallas18B25.dt_1wire;
-                // Tables.Add throws if the table already belongs to a DataSet or its name is
-                // already taken there.
                 GlobalVars.DsDataForRecord.Tables.Add(DtTemperatureSensors);
                 dispatcherTimerTemperatureSensors.Start();
             }
@@ -131,7 +129,11 @@ namespace elvoTor.Models
 
         public void Disconnect()
         {
-            // The table stays in DsDataForRecord after disconnecting.
+            // The table leaves DsDataForRecord, so that the next Connect can add the new one.
+            if (GlobalVars.DsDataForRecord.Tables.Contains(GlobalVars.TABLE_NAME.TemperatureSensors))
+            {
+                GlobalVars.DsDataForRecord.Tables.Remove(GlobalVars.TABLE_NAME.TemperatureSensors);
+            }
             MyDallas18B25.Connect("", false);
             dispatcherTimerTemperatureSensors.Stop();
         }

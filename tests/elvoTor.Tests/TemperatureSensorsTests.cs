@@ -110,8 +110,8 @@ public class TemperatureSensorsTests : TestEnvironment
     [Fact]
     public void WithoutAnAdapterTheSwitchStaysOffAndPublishesNothing()
     {
-        int published = 0;
-        GlobalVars.EventAggregator.GetEvent<CsvExportEvents.TemperatureSensorsMonitoringOnOff>().Subscribe(_ => published++, Prism.Events.ThreadOption.UIThread);
+        var published = new System.Collections.Generic.List<bool>();
+        GlobalVars.EventAggregator.GetEvent<CsvExportEvents.TemperatureSensorsMonitoringOnOff>().Subscribe(m => published.Add(m.Msg1), Prism.Events.ThreadOption.UIThread);
         var sensors = new TemperatureSensorsVM();
         Assert.Equal(new[] { "Not found" }, sensors.Ports);
 
@@ -119,6 +119,9 @@ public class TemperatureSensorsTests : TestEnvironment
         sensors.MonitoringOnOff.Execute(true);
 
         Assert.False(sensors.IsSliderChecked);
-        Assert.Equal(0, published);
+        Assert.Empty(published);
+
+        sensors.MonitoringOnOff.Execute(false);
+        Assert.Equal(new[] { false }, published);
     }
 }
