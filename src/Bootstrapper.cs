@@ -71,8 +71,8 @@ internal class Bootstrapper : UnityBootstrapper
 
     private void initEvents()
     {
-        // Exit
-        Constants.GlobalVars.EventAggregator.GetEvent<ShutdownApplicationEvent>().Subscribe(shutdownApplication, ThreadOption.UIThread);
+        // Exit; kept alive, since nothing else holds the bootstrapper after startup.
+        Constants.GlobalVars.EventAggregator.GetEvent<ShutdownApplicationEvent>().Subscribe(shutdownApplication, ThreadOption.UIThread, true);
     }
 
     protected override DependencyObject CreateShell()

@@ -376,9 +376,9 @@ public class CsvExport
             }
             #endregion
         }
-        catch
+        catch (Exception ex)
         {
-            throw new Exception();
+            throw new Exception(ex.Message, ex);
         }
     }
 
@@ -415,7 +415,7 @@ public class CsvExport
         {
             // The name carries the time to the second as dd-MM-yyyy_HH-mm-ss; the content is
             // written as UTF-16 through Encoding.Unicode.
-            StreamWriter Writer = new StreamWriter(new FileStream(
+            using StreamWriter Writer = new StreamWriter(new FileStream(
 
             $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.{"CSV"}"
 
@@ -467,7 +467,7 @@ public class CsvExport
 
         try
         {
-            StreamWriter Writer = new StreamWriter(new FileStream(
+            using StreamWriter Writer = new StreamWriter(new FileStream(
 
             $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_elvoTorBackup_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.{"CSV"}"
 

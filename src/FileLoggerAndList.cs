@@ -30,12 +30,13 @@ public class FileLoggerAndList : ILogger
 		System.Threading.Monitor.Enter(_locker);
 		try
 		{
-			Writer = File.AppendText(filePath);
+			using (Writer = File.AppendText(filePath))
+			{
+				Writer.WriteLine(msg.Time.ToString("dd.MM.yyyy HH:mm:ss:fff") + " " + msg.Typ + ": " + msg.Text);
 
-			Writer.WriteLine(msg.Time.ToString("dd.MM.yyyy HH:mm:ss:fff") + " " + msg.Typ + ": " + msg.Text);
-
-			Writer.Flush();
-			Writer.Close();
+				Writer.Flush();
+				Writer.Close();
+			}
 		}
 		catch (Exception ex)
 		{

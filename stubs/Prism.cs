@@ -63,6 +63,7 @@ namespace Prism.Events
 {
     using System;
     using System.Collections.Generic;
+    using System.Reflection;
     using System.Threading;
 
     public enum ThreadOption
@@ -103,34 +104,51 @@ namespace Prism.Events
 
     public abstract class EventBase
     {
-        private readonly List<Action<object>> subscribers = new();
+        private readonly List<Func<Delegate>> subscribers = new();
 
         internal SynchronizationContext UIContext { get; set; }
 
-        protected void AddSubscriber(Action<object> action)
+        /// <summary>
+        /// A subscriber that is not kept alive is held, as in Prism, through a weak reference to its
+        /// target, and receives nothing once that target is collected.
+        /// </summary>
+        protected void AddSubscriber(Delegate action, bool keepSubscriberReferenceAlive)
         {
             lock (subscribers)
             {
-                subscribers.Add(action);
+                subscribers.Add(keepSubscriberReferenceAlive || action.Target == null ? () => action : Weak(action));
             }
         }
 
-        protected void PublishToSubscribers(object payload)
+        private static Func<Delegate> Weak(Delegate action)
         {
-            Action<object>[] current;
+            var target = new WeakReference(action.Target);
+            MethodInfo method = action.Method;
+            Type type = action.GetType();
+            return () => target.Target is object alive ? Delegate.CreateDelegate(type, alive, method) : null;
+        }
+
+        protected void PublishToSubscribers(Action<Delegate> call)
+        {
+            Func<Delegate>[] current;
             lock (subscribers)
             {
                 current = subscribers.ToArray();
             }
-            foreach (Action<object> action in current)
+            foreach (Func<Delegate> subscriber in current)
             {
+                Delegate action = subscriber();
+                if (action == null)
+                {
+                    continue;
+                }
                 if (UIContext == null)
                 {
-                    action(payload);
+                    call(action);
                 }
                 else
                 {
-                    UIContext.Post(_ => action(payload), null);
+                    UIContext.Post(_ => call(action), null);
                 }
             }
         }
@@ -138,27 +156,27 @@ namespace Prism.Events
 
     public class PubSubEvent : EventBase
     {
-        public void Subscribe(Action action, ThreadOption threadOption)
+        public void Subscribe(Action action, ThreadOption threadOption, bool keepSubscriberReferenceAlive = false)
         {
-            AddSubscriber(_ => action());
+            AddSubscriber(action, keepSubscriberReferenceAlive);
         }
 
         public void Publish()
         {
-            PublishToSubscribers(null);
+            PublishToSubscribers(action => ((Action)action)());
         }
     }
 
     public class PubSubEvent<TPayload> : EventBase
     {
-        public void Subscribe(Action<TPayload> action, ThreadOption threadOption)
+        public void Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive = false)
         {
-            AddSubscriber(payload => action((TPayload)payload));
+            AddSubscriber(action, keepSubscriberReferenceAlive);
         }
 
         public void Publish(TPayload payload)
         {
-            PublishToSubscribers(payload);
+            PublishToSubscribers(action => ((Action<TPayload>)action)(payload));
         }
     }
 }

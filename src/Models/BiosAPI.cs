@@ -464,13 +464,13 @@ namespace elvoTor.Models
 
 
                 /// <summary>
-                /// value is the 16-bit word at nPos. Each InfoValue slot in the sensor record is 8
-                /// bytes apart.
+                /// value is the 16-bit word at nPos and status the word after it. Each InfoValue slot
+                /// in the sensor record is 8 bytes apart.
                 /// </summary>
                 public InfoValue(byte[] bIn, int nPos)
                 {
                     value = BitConverter.ToInt16(bIn, nPos);
-                    status = BitConverter.ToInt16(bIn, (nPos + 1));
+                    status = BitConverter.ToInt16(bIn, (nPos + 2));
                 }
             }
 
@@ -583,8 +583,8 @@ namespace elvoTor.Models
 
             /// <summary>
             /// pInfo must hold at least SensorInfo.Length bytes, because that size is what the
-            /// driver is told it may fill. The driver result is returned, but the callers below do
-            /// not check it.
+            /// driver is told it may fill. The driver result is returned; getFirstSensor and
+            /// enumSensor do not check it.
             /// </summary>
             private static int BaSysGetSensorInfo(UInt32 idx, ref byte[] pInfo)
             {
@@ -625,7 +625,11 @@ namespace elvoTor.Models
             public SensorInfo getSensor(uint idx)
             {
                 byte[] buffer = new byte[SensorInfo.Length];
-                BaSysGetSensorInfo(idx, ref buffer);
+                int iRetVal = BaSysGetSensorInfo(idx, ref buffer);
+                if (iRetVal != 0)
+                {
+                    throw new BiosAPIExeption(iRetVal);
+                }
                 return new SensorInfo(buffer);
             }
         }
@@ -1026,7 +1030,7 @@ namespace elvoTor.Models
                     throw new BiosAPIExeption(iRetVal);
                 }
 
-                if ((sRdBuf[0] & 0x80) == 0x01)
+                if ((sRdBuf[0] & 0x80) == 0x80)
                 {
                     return "PIC18F44K20";
 
@@ -2003,7 +2007,7 @@ namespace elvoTor.Models
                 public override string ToString()
                 {
                     string data = "";
-                    for (int i = 0; i < Length; i++)
+                    for (int i = 0; i < Length && i < Data.Length; i++)
                     {
                         data += string.Format("{0:X2} ", Data[i]);
                     }
@@ -2015,8 +2019,8 @@ namespace elvoTor.Models
                 }
 
                 /// <summary>
-                /// Copies Length data bytes after the header, so Data must hold at least Length
-                /// bytes.
+                /// Copies Length data bytes after the header, or as many as Data holds when it holds
+                /// fewer; the rest stays zero.
                 /// </summary>
                 public byte[] ToByte()
                 {
@@ -2032,7 +2036,7 @@ namespace elvoTor.Models
                     buffer[6] = 0x00;
                     buffer[7] = 0x00;
 
-                    for (int i = 0; i < Length; i++)
+                    for (int i = 0; i < Length && i < Data.Length; i++)
                     {
                         buffer[8 + i] = Data[i];
                     }
@@ -2273,7 +2277,8 @@ namespace elvoTor.Models
             public double GetMaxRatioFromMSR()
             {
                 UInt64 tmp = 0;
-                ReadMSR(BiosAPI.CPUInfo.IA32_PERF_STATUS, 0, ref tmp);
+                // The maximum non-turbo ratio sits in the same bits of MSR_PLATFORM_INFO.
+                ReadMSR(BiosAPI.CPUInfo.MSR_PLATFORM_INFO, 0, ref tmp);
                 tmp &= 0x7F00;
                 tmp >>= 8;
 
@@ -2287,14 +2292,14 @@ namespace elvoTor.Models
                 for (int i = 0; i < proz; i++)
                 {
                     UInt64 newVal = 0;
-                    ReadMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, 0, ref tmp);
+                    ReadMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, i, ref tmp);
 
                     if (((uint)tmp & 0x00000002) >> 1 == 0x01)
                     {
                         // XOR clears bit 1 only because the test above has just shown it is set.
                         // All other bits are written back as they were read.
                         newVal = (tmp ^ 0x00000002);
-                        WriteMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, 0, newVal);
+                        WriteMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, i, newVal);
                     }
                 }
             }

@@ -323,9 +323,10 @@ namespace elvoTor.Models
                 managementScope.Connect();
 
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_PhysicalMemory");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, query);
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(managementScope, query);
+                using ManagementObjectCollection collection = searcher.Get();
                 int c = 0;
-                foreach (ManagementObject queryObj in searcher.Get())
+                foreach (ManagementObject queryObj in collection)
                 {
                     string ramModel = "unknown";
                     // PartNumber is appended to whatever Manufacturer set before it, so the text
@@ -359,6 +360,7 @@ namespace elvoTor.Models
                     }
                     result[c] = ramModel;
                     c++;
+                    queryObj.Dispose();
                 }
                 return result;
             }

@@ -86,7 +86,7 @@ namespace elvoTor.ViewModels
     /// </summary>
     private void WinLog_Closed(object sender, EventArgs e)
     {
-      winLog.Close();
+      ((LogWindow)sender).Close();
     } 
     #endregion
   }

@@ -181,7 +181,7 @@ namespace elvoTor.ViewModels
       }
       catch (Exception ex)
       {
-        dispatcherTimerMonitoring.Stop();
+        dispatcherTimerMonitoring?.Stop();
         MethodBase mBase = ex.TargetSite;
         string methodname = (mBase == null) ? null : mBase.Name;
         Logger.Log(LogTyp.Error, "Exception in " + methodname + "() " + ex.ToString());
@@ -197,8 +197,9 @@ namespace elvoTor.ViewModels
     {
       try
       {
-        // Each tick leaves the read to the model; no property of this class is updated here.
+        // Each tick leaves the read to the model and shows the model's table.
         myModel.Read();
+        DtPowerSupply = myModel.MyDataTable;
       }
       catch (Exception ex)
       {

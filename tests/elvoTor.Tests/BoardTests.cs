@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.Linq;
 using elvoTor.Constants;
+using elvoTor.Models;
 using elvoTor.ViewModels;
 using Xunit;
 using static elvoTor.Events.Events;
@@ -74,6 +75,14 @@ public class BoardInfoTests : TestEnvironment
     }
 
     [Fact]
+    public void BootloaderZeroNamesTheControllerByItsDeviceId()
+    {
+        UseBoard("0x004000 0x000 00 01 05", "0x004000 0x002 80");
+
+        Assert.Equal("PIC18F44K20", new BoardInfoVM().DtBoardInfo.Rows[0]["PowerControllerID"]);
+    }
+
+    [Fact]
     public void NoBoardLeavesTheRowEmpty()
     {
         var board = new BoardInfoVM();
@@ -115,7 +124,7 @@ public class HardwareMonitorTests : TestEnvironment
         Assert.Equal(new[] { true }, published);
         Assert.Equal(4 + 4 + 4, table.Rows.Count);
         Assert.Same(table, GlobalVars.DsDataForRecord.Tables["HardwareMonitor"]);
-        Assert.Equal(new[] { "CPU Ratio max", "PROCESSOR", "26" }, Row(table, 1));
+        Assert.Equal(new[] { "CPU Ratio max", "PROCESSOR", "32" }, Row(table, 1));
         Assert.Equal(new[] { "CPU Ratio now", "PROCESSOR", "26" }, Row(table, 2));
         Assert.Equal(new[] { "CPU Throttling", "PROCESSOR", "False" }, Row(table, 3));
         Assert.Equal("Ram Type", table.Rows[4]["Sensor"]);
@@ -154,5 +163,29 @@ public class HardwareMonitorTests : TestEnvironment
         Assert.False(monitor.IsSliderChecked);
         Assert.Empty(published);
         Assert.Equal(0, monitor.DtHWSensors.Rows.Count);
+    }
+}
+
+public class BiosApiTests : TestEnvironment
+{
+    [Fact]
+    public void SensorStatusIsTheWordAfterTheValue()
+    {
+        UseBoard("0x002000 0x001 01000000 02000000 2D000100 00000000 0000000000000000 0000000000000000 0000000000000000 00000000 435055000000000000000000");
+
+        BiosAPI.HardwareSensors.SensorInfo sensor = new BiosAPI.HardwareSensors().getSensor(1);
+
+        Assert.Equal(45, sensor.readVal.value);
+        Assert.Equal(1, sensor.readVal.status);
+    }
+
+    [Fact]
+    public void SmBusReadTakesARequestMadeWithDataOfItsLength()
+    {
+        UseBoard("0x00F000 0x000 1234");
+
+        byte[] reply = new BiosAPI.SMBusGroup().Read(new BiosAPI.SMBusGroup.RequestHeader(0x10, 0x01, true, 2));
+
+        Assert.Equal(new byte[] { 0x12, 0x34 }, reply.Take(2));
     }
 }

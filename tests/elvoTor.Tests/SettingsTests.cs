@@ -99,7 +99,7 @@ public class RecordingTests : TestEnvironment
         Assert.StartsWith("300;5;1234min;07/21;100630;1.0A;", lines[6]);
         int sensors = Array.IndexOf(lines, "Mainboard Sensors");
         Assert.Equal("Location;;PROCESSOR;PROCESSOR;PROCESSOR;PROCESSOR;BANK 1;BANK 2;BANK 3;BANK 4;PROCESSOR;MOTHERBOARD;POWER_SUPPLY;CHASSIS", lines[sensors + 1]);
-        Assert.EndsWith(";26;26;False;unknown;unknown;unknown;unknown;45 °C;12.05;1.50 A;2400 RPM", lines[sensors + 3]);
+        Assert.EndsWith(";32;26;False;unknown;unknown;unknown;unknown;45 °C;12.05;1.50 A;2400 RPM", lines[sensors + 3]);
         Directory.Delete(folder, true);
     }
 }

@@ -1,6 +1,8 @@
 namespace elvoTor.Tests;
 
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using elvoTor.Constants;
 using elvoTor.Models.TemperatureSensors;
 using elvoTor.ViewModels;
@@ -90,6 +92,7 @@ public class TemperatureSensorsTests : TestEnvironment
         Assert.Equal($"1;03;25{NL}2;00;--{NL}", reading);
         Assert.Equal("--", adapter.SensorValues[1]);
         Assert.Equal("WARNING: sensor lost", adapter.ErrorText);
+        Assert.True(adapter.Error);
 
         var old = Adapter(20);
         Assert.Equal($"1;--{NL}", old.ExtractTemperature(new byte[] { 8, Master, 84, 84, 0, 1, 0, 0xFF, 0xFF }));
@@ -102,15 +105,42 @@ public class TemperatureSensorsTests : TestEnvironment
 
         Assert.Equal("", adapter.ExtractTemperature(new byte[] { 5, Master, 84, 84, 0, 0 }));
         Assert.Equal("ERROR: no sensor found", adapter.ErrorText);
+        Assert.True(adapter.Error);
 
         Assert.Equal("", adapter.ExtractTemperature(new byte[] { 5, Master, 84, 84, 0x1F, 0 }));
         Assert.Equal("ERROR: communication error: 1F", adapter.ErrorText);
     }
 
     [Fact]
+    public void RequestsWithoutAReplyAreErrors()
+    {
+        var adapter = Adapter(30);
+        byte[] lastReply = { 9, Master, 84, 84, 0, 1, 0, 0x13, 0x91, 0x01 };
+        Array.Copy(lastReply, (byte[])typeof(CA1900_0060).GetField("iBuffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter), lastReply.Length);
+
+        Assert.Equal("", adapter.CA19xx0060_GetTemperature());
+        Assert.True(adapter.Error);
+
+        adapter.CA19xx0060_GetInfo();
+        Assert.True(adapter.Error);
+    }
+
+    [Fact]
+    public void ScanSignalsItsStartAndItsEnd()
+    {
+        var scanning = new List<bool>();
+        var dallas = new Dallas18B25();
+        dallas.OnScanning += (sender, on) => scanning.Add(on);
+
+        dallas.Scan();
+
+        Assert.Equal(new[] { true, false }, scanning);
+    }
+
+    [Fact]
     public void WithoutAnAdapterTheSwitchStaysOffAndPublishesNothing()
     {
-        var published = new System.Collections.Generic.List<bool>();
+        var published = new List<bool>();
         GlobalVars.EventAggregator.GetEvent<CsvExportEvents.TemperatureSensorsMonitoringOnOff>().Subscribe(m => published.Add(m.Msg1), Prism.Events.ThreadOption.UIThread);
         var sensors = new TemperatureSensorsVM();
         Assert.Equal(new[] { "Not found" }, sensors.Ports);

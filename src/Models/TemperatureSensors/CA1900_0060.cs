@@ -143,8 +143,9 @@ namespace elvoTor.Models.TemperatureSensors
         /// <summary>
         /// Handlers are attached before Open so the first reply is not missed. Info is read before
         /// temperature because ExtractTemperature picks the record layout from FirmwareVersion.
-        /// Count takes byte 5 of the temperature reply. Any failure is caught and kept in Error and
-        /// ErrorText, so a constructed object may have no open port.
+        /// Count takes byte 5 of the temperature reply. Any failure, including a failed info
+        /// request, is caught and kept in Error and ErrorText, so a constructed object may have no
+        /// open port.
         /// </summary>
         public CA1900_0060(string comport)
         {
@@ -156,6 +157,8 @@ namespace elvoTor.Models.TemperatureSensors
                 Comport.Open();
                 CA19xx0060_SetLed(0x83);
                 CA19xx0060_GetInfo();
+                // Without the adapter's info the record layout is unknown, so connecting fails.
+                if (Error) throw new Exception("ERROR: no adapter info");
 
                 CA19xx0060_GetTemperature();
 
@@ -201,7 +204,7 @@ namespace elvoTor.Models.TemperatureSensors
         /// <summary>
         /// Waits for a reply for at most 300 sleeps of 1 ms. Sleep(1) usually lasts a whole timer
         /// tick, so the real wait can be several seconds. The buffer is parsed even after a
-        /// timeout.
+        /// timeout, but the info counts only when a reply arrived.
         /// </summary>
         public string CA19xx0060_GetInfo()
         {
@@ -214,7 +217,8 @@ namespace elvoTor.Models.TemperatureSensors
                     break;
             }
             info = ExtractInfo(iBuffer);
-            if (this.CommError == 0)
+            // Success needs a reply that ExtractInfo accepted; without one the buffer is stale.
+            if (this._newmessage && !this.Error)
             {
                 Error = false;
                 ErrorText = "";
@@ -222,7 +226,7 @@ namespace elvoTor.Models.TemperatureSensors
             }
             else
             {
-                Error = false;
+                Error = true;
                 ErrorText = info;
                 if (this.OnSensorInfo != null) this.OnSensorInfo(this, "");
             }
@@ -282,7 +286,11 @@ namespace elvoTor.Models.TemperatureSensors
 
             if (_newmessage == false)
             {
+                // No reply: the buffer still holds the previous one, which is not a reading.
                 _newmessage = false;
+                this.Error = true;
+                this.ErrorText = "ERROR: no reply";
+                return "";
             }
             return ExtractTemperature(iBuffer);
         }
@@ -400,9 +408,10 @@ namespace elvoTor.Models.TemperatureSensors
                 this.ErrorText = String.Format("ERROR: communication error: {0:X2}", this.CommError);
             }
 
+            this.Error = _commerror;
+
             // _lostsensor starts true and is only ever set here, to false. This block therefore
-            // runs at most once, on the first reply without a lost sensor, and it is the only
-            // place this method assigns Error.
+            // runs at most once, on the first reply without a lost sensor.
             if (this._lostsensor == true && _stopchecksensors != true)
             {
                 try

@@ -150,7 +150,7 @@ namespace elvoTor.Models.TemperatureSensors
         {
             if (OnScanning != null) OnScanning(this, true);
             Comports = GetComPortsByVidPid(vid, pid);
-            if (OnScanning != null) OnScanning(this, true);
+            if (OnScanning != null) OnScanning(this, false);
             // Listeners get the number of matching ports and their names.
             if (OnSensorAvailable != null) OnSensorAvailable(this, Comports.Count(), Comports);
         }
@@ -210,9 +210,8 @@ namespace elvoTor.Models.TemperatureSensors
         /// </summary>
         public bool Read()
         {
-            // Past 10 adapter errors, reading stops, the adapter is released and every row is
-            // marked. Index 3 is Value only in the four-column layout, and any exception here is
-            // swallowed.
+            // Past 10 adapter errors, reading stops, the adapter is released and every row's Value
+            // is marked, in either layout. Any exception here is swallowed.
             if (usb_adapter.ErrorCounter > 10)
             {
                 try
@@ -220,7 +219,7 @@ namespace elvoTor.Models.TemperatureSensors
                     usb_adapter.Destroy();
                     for (int i = 0; i < dt_1wire.Rows.Count; i++)
                     {
-                        dt_1wire.Rows[i][3] = "Error. See logfile";
+                        dt_1wire.Rows[i]["Value"] = "Error. See logfile";
                     }
                 }
                 catch (Exception)
@@ -391,9 +390,10 @@ namespace elvoTor.Models.TemperatureSensors
             String[] ports = System.IO.Ports.SerialPort.GetPortNames();
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_SerialPort");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_SerialPort");
+                using ManagementObjectCollection collection = searcher.Get();
 
-                foreach (ManagementObject queryObj in searcher.Get())
+                foreach (ManagementObject queryObj in collection)
                 {
                     // The match is a case-sensitive substring test against the PNP id, so vid and
                     // pid must be written as they appear there. DeviceID is the port name.
@@ -401,6 +401,7 @@ namespace elvoTor.Models.TemperatureSensors
                     {
                         list.Add(String.Format("{0}", queryObj["DeviceID"]));
                     }
+                    queryObj.Dispose();
                 }
             }
             catch (Exception ex)
