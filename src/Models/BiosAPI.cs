@@ -2167,11 +2167,11 @@ namespace elvoTor.Models
             public byte FindSUSVAddr()
             {
                 UInt32 pBytesReturned = 0;
-                byte[] debug = { 0x00, 0xBA, 0x04, 0xD0, 0x02, 0x00, 0x00, 0x00, 0x74, 0x01, 0x00, 0x00 };
+                byte[] request = { 0x00, 0xBA, 0x04, 0xD0, 0x02, 0x00, 0x00, 0x00, 0x74, 0x01, 0x00, 0x00 };
                 byte[] pBuffer = new byte[32];
                 try
                 {
-                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, debug, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
+                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
                     {
                         if ((pBuffer[0x04] != 0x00) || (pBuffer[0x05] != 0x00))
                         {
@@ -2181,8 +2181,8 @@ namespace elvoTor.Models
 
                     // This tries the second address only if 0xBA failed or returned zeros in bytes
                     // 4 and 5.
-                    debug[1] = 0x34;
-                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, debug, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
+                    request[1] = 0x34;
+                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
                     {
                         if ((pBuffer[0x04] != 0x00) || (pBuffer[0x05] != 0x00))
                         {

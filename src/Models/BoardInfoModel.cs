@@ -229,11 +229,11 @@ namespace elvoTor.Models
         /// </summary>
         private void SetBoardImagePath()
         {
-            foreach (var imageFileNames in boardsImageFileNames)
+            foreach (var imageFileName in boardsImageFileNames)
             {
-                if (imageFileNames.ToLower().Equals(_BoardType.ToLower() + ".jpg"))
+                if (imageFileName.ToLower().Equals(_BoardType.ToLower() + ".jpg"))
                 {
-                    _BoardImage = @"pack://siteoforigin:,,,/Resources/BoardImages/" + imageFileNames;
+                    _BoardImage = @"pack://siteoforigin:,,,/Resources/BoardImages/" + imageFileName;
                     break;
                 }
             }
@@ -510,11 +510,11 @@ namespace elvoTor.Models
         private void FetchBoardsImagesFromResources()
         {
             boardsImageFileNames = new List<string>();
-            string[] usbFiles;
-            usbFiles = Directory.GetFiles(@"Resources/BoardImages/");
-            if (usbFiles != null)
+            string[] imageFiles;
+            imageFiles = Directory.GetFiles(@"Resources/BoardImages/");
+            if (imageFiles != null)
             {
-                foreach (var file in usbFiles)
+                foreach (var file in imageFiles)
                 {
                     string fileName = Path.GetFileName(file);
                     boardsImageFileNames.Add(fileName);

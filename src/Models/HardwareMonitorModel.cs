@@ -16,7 +16,7 @@ namespace elvoTor.Models
         BiosAPI.HardwareSensors myHardwareSensors;
         BiosAPI.CPUInfo myCPUInfo;
         int staticRowsCounter;
-        bool isAlready;
+        bool staticValuesRead;
 
         private DataTable _dtHWSensors;
 
@@ -34,12 +34,12 @@ namespace elvoTor.Models
             set { _SensorsSupported = value; }
         }
 
-        private uint _SensorCoun;
+        private uint _SensorCount;
 
         public uint SensorCount
         {
-            get { return _SensorCoun; }
-            set { _SensorCoun = value; }
+            get { return _SensorCount; }
+            set { _SensorCount = value; }
         }
 
         /// <summary>
@@ -127,19 +127,19 @@ namespace elvoTor.Models
         {
             if (myHardwareSensors.Supported)
             {
-                BiosAPI.HardwareSensors.SensorInfo firstSensor = myHardwareSensors.getFirstSensor();
+                BiosAPI.HardwareSensors.SensorInfo sensor = myHardwareSensors.getFirstSensor();
                 do
                 {
                     // SensorToRead, not a loop counter, picks the row for each enumerated sensor.
-                    UpdateSensorValueInTable((int)myHardwareSensors.SensorToRead, firstSensor);
-                } while (myHardwareSensors.enumSensor(ref firstSensor));
+                    UpdateSensorValueInTable((int)myHardwareSensors.SensorToRead, sensor);
+                } while (myHardwareSensors.enumSensor(ref sensor));
             }
             ReadCPUDynamicValues();
-            if (!isAlready)
+            if (!staticValuesRead)
             {
                 ReadCPUStaticValues();
                 ReadRAM();
-                isAlready = true;
+                staticValuesRead = true;
             }
         }
 

@@ -333,19 +333,19 @@ namespace elvoTor.Models.TemperatureSensors
                             }
                             else
                             {
-                                ushort volume = Convert.ToUInt16(b[i + 2]);
-                                volume <<= 8;
-                                volume += Convert.ToByte(b[i + 1]);
+                                ushort rawValue = Convert.ToUInt16(b[i + 2]);
+                                rawValue <<= 8;
+                                rawValue += Convert.ToByte(b[i + 1]);
                                 // Raw values from 0xF000 up are read as negative and the rest as
                                 // positive, then divided by 16 with truncation: 0x0191 (401) gives
                                 // 25, and 0xFF5E gives -(162/16) = -10.
-                                if (volume < 0xf000)
+                                if (rawValue < 0xf000)
                                 {
-                                    temperatur = volume / 16;
+                                    temperatur = rawValue / 16;
                                 }
                                 else
                                 {
-                                    temperatur = (65536 - volume) / 16 * -1;
+                                    temperatur = (65536 - rawValue) / 16 * -1;
                                 }
                                 temperatur = temperatur + offset;
 
@@ -372,16 +372,16 @@ namespace elvoTor.Models.TemperatureSensors
                                 // The low nibble of the configuration byte is the sensor address
                                 // written to the output.
                                 SensorAddresses[j] = Convert.ToByte(_sensorconfiguration & 0x0F);
-                                ushort volume = Convert.ToUInt16(b[i + 3]);
-                                volume <<= 8;
-                                volume += Convert.ToByte(b[i + 2]);
-                                if (volume < 0xf000)
+                                ushort rawValue = Convert.ToUInt16(b[i + 3]);
+                                rawValue <<= 8;
+                                rawValue += Convert.ToByte(b[i + 2]);
+                                if (rawValue < 0xf000)
                                 {
-                                    temperatur = volume / 16;
+                                    temperatur = rawValue / 16;
                                 }
                                 else
                                 {
-                                    temperatur = (65536 - volume) / 16 * -1;
+                                    temperatur = (65536 - rawValue) / 16 * -1;
                                 }
                                 temperatur = temperatur + offset;
 
