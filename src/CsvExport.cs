@@ -197,9 +197,9 @@ public class CsvExport
             #region Boardinfo
             // Only columns from index 3 on and only the first row are written. Example: 6 columns
             // give names C3;C4;C5 and one value line.
-            if (dsData.Tables["BoardInfo"] != null)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.BoardInfo] != null)
             {
-                DataTable TempTable = dsData.Tables["BoardInfo"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.BoardInfo];
                 boardinfo.Add("Board Information");
 
                 temp = $"{TempTable.Columns[3].ColumnName}";
@@ -220,9 +220,9 @@ public class CsvExport
             }
             #endregion
             #region Harwaresensor
-            if (dsData.Tables["HardwareMonitor"] != null && hardwareSensoresMonitoringIsEnable == true)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.HardwareMonitor] != null && hardwareSensoresMonitoringIsEnable == true)
             {
-                DataTable TempTable = dsData.Tables["HardwareMonitor"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.HardwareMonitor];
                 hwsensors.Add("Mainboard Sensors");
 
                 // The sensor table is transposed: each sensor row becomes a column. "Location;"
@@ -245,10 +245,10 @@ public class CsvExport
             #endregion
 
             #region Sups
-            if (dsData.Tables["Sups"] != null)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.Sups] != null)
             {
                 // Written once, from column 2 on; no values are added per recorded row.
-                DataTable TempTable = dsData.Tables["SUPS"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.Sups];
                 sups.Add(" ");
                 sups.Add("SUPS");
 
@@ -269,9 +269,9 @@ public class CsvExport
             #endregion Sups
 
             #region ca19000060(Temperature sensors)
-            if (dsData.Tables["TemperatureSensors"] != null && temperatureSensoresMonitoringIsEnable == true)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.TemperatureSensors] != null && temperatureSensoresMonitoringIsEnable == true)
             {
-                DataTable TempTable = dsData.Tables["TemperatureSensors"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.TemperatureSensors];
                 ca19000060.Add("Temperature 1Wire Sensors");
 
                 // Same alignment as the mainboard sensors: two leading cells stay free for date
@@ -318,9 +318,9 @@ public class CsvExport
             var temp = string.Empty;
 
             #region HardwareMonitor
-            if (dsData.Tables["HardwareMonitor"] != null && hardwareSensoresMonitoringIsEnable == true)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.HardwareMonitor] != null && hardwareSensoresMonitoringIsEnable == true)
             {
-                DataTable TempTable = dsData.Tables["HardwareMonitor"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.HardwareMonitor];
 
                 // Date and time fill the two cells left empty under the section labels.
                 temp = $"{DateTime.Now.ToShortDateString()};{DateTime.Now.ToLongTimeString()}";
@@ -337,9 +337,9 @@ public class CsvExport
             }
             #endregion
             #region TemperatureSensoren
-            if (dsData.Tables["TemperatureSensors"] != null && temperatureSensoresMonitoringIsEnable == true)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.TemperatureSensors] != null && temperatureSensoresMonitoringIsEnable == true)
             {
-                DataTable TempTable = dsData.Tables["TemperatureSensors"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.TemperatureSensors];
 
                 temp = $"{DateTime.Now.ToShortDateString()};{DateTime.Now.ToLongTimeString()}";
 
@@ -357,9 +357,9 @@ public class CsvExport
             #endregion
 
             #region Power supply
-            if (dsData.Tables["PowerSupply"] != null)
+            if (dsData.Tables[Constants.GlobalVars.TABLE_NAME.PowerSupply] != null)
             {
-                DataTable TempTable = dsData.Tables["PowerSupply"];
+                DataTable TempTable = dsData.Tables[Constants.GlobalVars.TABLE_NAME.PowerSupply];
 
                 temp = $"{DateTime.Now.ToShortDateString()};{DateTime.Now.ToLongTimeString()}";
 

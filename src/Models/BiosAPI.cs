@@ -382,7 +382,7 @@ namespace elvoTor.Models
                     // Any failure here is reported as 0x20000701, the code SMBusGroup.Read logs as
                     // "not supported", and not as the code the driver actually returned. The same
                     // applies to GetBiosName and GetArchitecture.
-                    throw new BiosAPIExeption(0x20000701);
+                    throw new BiosAPIExeption((int)TCBADEV_Error.TCBADEV_ERROR_SRVNOTSUPP);
                 }
 
                 return new Boardinformations(sRdBuf);
@@ -390,7 +390,7 @@ namespace elvoTor.Models
 
             public BiosInfo GetBiosName()
             {
-                byte[] sRdBuf = new byte[4];
+                byte[] sRdBuf = new byte[BiosInfo.Length];
                 byte[] sWrtBuf = null;
                 UInt32 pBytesReturned = 0;
 
@@ -398,7 +398,7 @@ namespace elvoTor.Models
                     sWrtBuf, 0, sRdBuf, (uint)sRdBuf.Length, ref pBytesReturned, 0);
                 if (iRetVal != 0)
                 {
-                    throw new BiosAPIExeption(0x20000701);
+                    throw new BiosAPIExeption((int)TCBADEV_Error.TCBADEV_ERROR_SRVNOTSUPP);
                 }
                 return new BiosInfo(sRdBuf);
             }
@@ -413,7 +413,7 @@ namespace elvoTor.Models
                     sWrtBuf, 0, sRdBuf, (uint)sRdBuf.Length, ref pBytesReturned, 0);
                 if (iRetVal != 0)
                 {
-                    throw new BiosAPIExeption(0x20000701);
+                    throw new BiosAPIExeption((int)TCBADEV_Error.TCBADEV_ERROR_SRVNOTSUPP);
                 }
                 return sRdBuf[0];
             }
@@ -2108,15 +2108,15 @@ namespace elvoTor.Models
                 // buffer and never an exception.
                 switch (iRetVal)
                 {
-                    case 0x20000701:
+                    case (int)TCBADEV_Error.TCBADEV_ERROR_SRVNOTSUPP:
                         Logger.Log(LogTyp.Info, "BiosAPI.cs Read() BaDeviceIoControl returned: Service/Function not supported ");
                         // On any nonzero code, the full 256-byte buffer is returned untrimmed.
                         // Only on success is it cut to the byte count the driver reported.
                         return pOutBuffer;
-                    case 0x20000704:
+                    case (int)TCBADEV_Error.TCBADEV_ERROR_READ_WRITE_NOT_PERMITTED:
                         Logger.Log(LogTyp.Info, "BiosAPI.cs Read() BaDeviceIoControl returned: reading/writing not permitted ");
                         return pOutBuffer;
-                    case 0x20000708:
+                    case (int)TCBADEV_Error.TCBADEV_ERROR_BUSY:
                         Logger.Log(LogTyp.Info, "BiosAPI.cs Read() BaDeviceIoControl returned: Function/Service not ready ");
                         return pOutBuffer;
                     case 0:

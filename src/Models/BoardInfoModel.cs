@@ -1,3 +1,4 @@
+using elvoTor.Constants;
 using System;
 using System.Collections.Generic;
 using System.Management;
@@ -10,8 +11,7 @@ namespace elvoTor.Models
     public class BoardInfoModel
     {
         /// <summary>
-        /// These names become the DataTable column names. UpdateTable writes the same names as
-        /// literals, so renaming a constant means changing those strings too.
+        /// These names become the DataTable column names, and UpdateTable writes through them.
         /// </summary>
         protected struct Column
         {
@@ -82,7 +82,7 @@ namespace elvoTor.Models
         /// This is the placeholder picture, kept until SetBoardImagePath finds a file named after
         /// the board type.
         /// </summary>
-        private string _BoardImage = @"pack://siteoforigin:,,,/Resources/BoardImages/NoNameBoard.jpg";
+        private string _BoardImage = GlobalVars.NoNameBoardImage;
         private string _NIC1Mac = String.Empty;
         private string _NIC2Mac;
         private string _NIC3Mac;
@@ -233,7 +233,7 @@ namespace elvoTor.Models
             {
                 if (imageFileName.ToLower().Equals(_BoardType.ToLower() + ".jpg"))
                 {
-                    _BoardImage = @"pack://siteoforigin:,,,/Resources/BoardImages/" + imageFileName;
+                    _BoardImage = GlobalVars.BoardImagesResourcesFullPath + imageFileName;
                     break;
                 }
             }
@@ -241,33 +241,33 @@ namespace elvoTor.Models
 
         /// <summary>
         /// Writes into row 0, which CreateBoardInfoTable always adds. Nr is never written, so it
-        /// stays null in that single row. The literal names must match the Column constants.
+        /// stays null in that single row.
         /// </summary>
         private void UpdateTable()
         {
-            _DtBoardInfo.Rows[0]["PowerControllerID"] = PowerControllerID;
-            _DtBoardInfo.Rows[0]["BootCycles"] = BootCycles;
-            _DtBoardInfo.Rows[0]["NoOfTests"] = NoOfTests;
-            _DtBoardInfo.Rows[0]["OperatingTime"] = OperatingTime;
-            _DtBoardInfo.Rows[0]["ProductionDate"] = ProductionDate;
-            _DtBoardInfo.Rows[0]["Serial"] = Serial;
-            _DtBoardInfo.Rows[0]["TestNumber"] = TestNumber;
-            _DtBoardInfo.Rows[0]["Bios"] = Bios;
-            _DtBoardInfo.Rows[0]["HardwareRevision"] = HardwareRevision;
-            _DtBoardInfo.Rows[0]["BoardType"] = BoardType;
-            _DtBoardInfo.Rows[0]["Platform"] = Platform;
-            _DtBoardInfo.Rows[0]["InputMinVoltage"] = InputMinVoltage;
-            _DtBoardInfo.Rows[0]["InputMaxVoltage"] = InputMaxVoltage;
-            _DtBoardInfo.Rows[0]["BoardMinTemperature"] = BoardMinTemperature;
-            _DtBoardInfo.Rows[0]["BoardMaxTemperature"] = BoardMaxTemperature;
-            _DtBoardInfo.Rows[0]["BiosAPIRevision"] = BiosAPIRevision;
-            _DtBoardInfo.Rows[0]["PWRCTRLBootloaderRevision"] = PWRCTRLBootloaderRevision;
-            _DtBoardInfo.Rows[0]["PWRCTRLFirmawareRevision"] = PWRCTRLFirmawareRevision;
-            _DtBoardInfo.Rows[0]["PWRCTRLPosition"] = PWRCTRLPosition;
-            _DtBoardInfo.Rows[0]["NIC1"] = NIC1Mac;
-            _DtBoardInfo.Rows[0]["NIC2"] = NIC2Mac;
-            _DtBoardInfo.Rows[0]["NIC3"] = NIC3Mac;
-            _DtBoardInfo.Rows[0]["NIC4"] = NIC4Mac;
+            _DtBoardInfo.Rows[0][Column.PowerControllerID] = PowerControllerID;
+            _DtBoardInfo.Rows[0][Column.BootCycles] = BootCycles;
+            _DtBoardInfo.Rows[0][Column.NoOfTests] = NoOfTests;
+            _DtBoardInfo.Rows[0][Column.OperatingTime] = OperatingTime;
+            _DtBoardInfo.Rows[0][Column.ProductionDate] = ProductionDate;
+            _DtBoardInfo.Rows[0][Column.Serial] = Serial;
+            _DtBoardInfo.Rows[0][Column.TestNumber] = TestNumber;
+            _DtBoardInfo.Rows[0][Column.Bios] = Bios;
+            _DtBoardInfo.Rows[0][Column.HardwareRevision] = HardwareRevision;
+            _DtBoardInfo.Rows[0][Column.BoardType] = BoardType;
+            _DtBoardInfo.Rows[0][Column.Platform] = Platform;
+            _DtBoardInfo.Rows[0][Column.InputMinVoltage] = InputMinVoltage;
+            _DtBoardInfo.Rows[0][Column.InputMaxVoltage] = InputMaxVoltage;
+            _DtBoardInfo.Rows[0][Column.BoardMinTemperature] = BoardMinTemperature;
+            _DtBoardInfo.Rows[0][Column.BoardMaxTemperature] = BoardMaxTemperature;
+            _DtBoardInfo.Rows[0][Column.BiosAPIRevision] = BiosAPIRevision;
+            _DtBoardInfo.Rows[0][Column.PWRCTRLBootloaderRevision] = PWRCTRLBootloaderRevision;
+            _DtBoardInfo.Rows[0][Column.PWRCTRLFirmawareRevision] = PWRCTRLFirmawareRevision;
+            _DtBoardInfo.Rows[0][Column.PWRCTRLPosition] = PWRCTRLPosition;
+            _DtBoardInfo.Rows[0][Column.NIC1] = NIC1Mac;
+            _DtBoardInfo.Rows[0][Column.NIC2] = NIC2Mac;
+            _DtBoardInfo.Rows[0][Column.NIC3] = NIC3Mac;
+            _DtBoardInfo.Rows[0][Column.NIC4] = NIC4Mac;
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace elvoTor.Models
         private void CreateBoardInfoTable()
         {
             _DtBoardInfo = new DataTable();
-            _DtBoardInfo.TableName = "BoardInfo";
+            _DtBoardInfo.TableName = GlobalVars.TABLE_NAME.BoardInfo;
 
             DataColumn dc = new DataColumn();
 
@@ -511,7 +511,7 @@ namespace elvoTor.Models
         {
             boardsImageFileNames = new List<string>();
             string[] imageFiles;
-            imageFiles = Directory.GetFiles(@"Resources/BoardImages/");
+            imageFiles = Directory.GetFiles(GlobalVars.BoardImagesResourcesPath);
             if (imageFiles != null)
             {
                 foreach (var file in imageFiles)

@@ -242,7 +242,7 @@ namespace elvoTor.Models
         private void CreateHWTable()
         {
             _dtHWSensors = new DataTable();
-            _dtHWSensors.TableName = "HardwareMonitor";
+            _dtHWSensors.TableName = GlobalVars.TABLE_NAME.HardwareMonitor;
 
             DataColumn dc;
             dc = new DataColumn();

@@ -24,8 +24,8 @@ namespace elvoTor.ViewModels
     // Option
     private int _TxbBackupTimeValue = 1;
     private int _TxbTimeValue = 5;
-    private string _TimeUnit = "Minutes";
-    private string _TimeUnitBackup = "Hours";
+    private string _TimeUnit = _minutes;
+    private string _TimeUnitBackup = _hours;
     // Index values for the comboboxes
     private int _CmbTimeUnitSelectedIndex = 1;
     private int _CmbBackupTimeUnitSelectedIndex = 1;

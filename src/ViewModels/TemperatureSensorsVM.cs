@@ -90,7 +90,7 @@ namespace elvoTor.ViewModels
     /// A siteoforigin pack URI loads the image from the folder the application runs from, not from
     /// an embedded resource, so the JPG has to be deployed beside the executable.
     /// </summary>
-    private string _ImageCA1900_0060 = "pack://siteoforigin:,,,/Resources/BoardImages/CA1900-0060.jpg";
+    private string _ImageCA1900_0060 = GlobalVars.BoardImagesResourcesFullPath + GlobalVars.CA1900_0060_Stick;
 
     /// <summary>
     /// PortSelectedIndex: Index of the selected port

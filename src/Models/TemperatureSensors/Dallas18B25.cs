@@ -1,3 +1,4 @@
+using elvoTor.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,7 +267,7 @@ namespace elvoTor.Models.TemperatureSensors
         private void CreateSensorTable(string firmware)
         {
             dt_1wire = null;
-            dt_1wire = new System.Data.DataTable("TemperatureSensors");
+            dt_1wire = new System.Data.DataTable(GlobalVars.TABLE_NAME.TemperatureSensors);
             System.Data.DataColumn nr_column = dt_1wire.Columns.Add("Nr", typeof(int));
             // A repeated sensor number from the device makes Rows.Add throw, and FillSensorTable
             // does not catch it.
