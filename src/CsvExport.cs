@@ -417,7 +417,7 @@ public class CsvExport
             // written as UTF-16 through Encoding.Unicode.
             using StreamWriter Writer = new StreamWriter(new FileStream(
 
-            $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.{"CSV"}"
+            $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.CSV"
 
             , FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None), Encoding.Unicode);
 
@@ -469,7 +469,7 @@ public class CsvExport
         {
             using StreamWriter Writer = new StreamWriter(new FileStream(
 
-            $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_elvoTorBackup_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.{"CSV"}"
+            $@"{Constants.GlobalVars.RecordPath}\{Constants.GlobalVars.RecordFileName}_elvoTorBackup_{DateTime.Now.Day:00}-{DateTime.Now.Month:00}-{DateTime.Now.Year:00}_{DateTime.Now.Hour:00}-{DateTime.Now.Minute:00}-{DateTime.Now.Second:00}.CSV"
 
             , FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None), Encoding.Unicode);
 

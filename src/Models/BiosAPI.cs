@@ -499,7 +499,7 @@ namespace elvoTor.Models
                     // Enum.ToObject does not check the number against the enum. A type or location
                     // code the enum does not list is kept as a bare number and does not cause an
                     // exception.
-                    eType = (ProbeType)Enum.ToObject(typeof(ProbeType), BitConverter.ToUInt32(bIn, 0)); ;
+                    eType = (ProbeType)Enum.ToObject(typeof(ProbeType), BitConverter.ToUInt32(bIn, 0));
                     eLocation = (LocationType)Enum.ToObject(typeof(LocationType), BitConverter.ToUInt32(bIn, 4));
                     readVal = new InfoValue(bIn, 8);
                     nomVal = new InfoValue(bIn, 16);
@@ -597,7 +597,7 @@ namespace elvoTor.Models
             public SensorInfo getFirstSensor()
             {
                 byte[] buffer = new byte[SensorInfo.Length];
-                BaSysGetSensorInfo((uint)OFFSET_FIRST_SENSOR, ref buffer);
+                BaSysGetSensorInfo(OFFSET_FIRST_SENSOR, ref buffer);
                 SensorInfo temp = new SensorInfo(buffer);
                 // Moves the cursor past sensor 1 so that the following enumSensor calls continue
                 // with sensor 2. Example with Count 3: getFirstSensor reads 1, enumSensor reads 2
@@ -1403,7 +1403,7 @@ namespace elvoTor.Models
                         if (Times[i] < Times[i + 1])
                         {
                             h = Times[i];
-                            Times[i] = Times[i + 1]; ;
+                            Times[i] = Times[i + 1];
                             Times[i + 1] = h;
                         }
                     }
@@ -1413,7 +1413,7 @@ namespace elvoTor.Models
                     if (Times[0] < Times[1])
                     {
                         h = Times[0];
-                        Times[0] = Times[1]; ;
+                        Times[0] = Times[1];
                         Times[1] = h;
                     }
 
@@ -2171,7 +2171,7 @@ namespace elvoTor.Models
                 byte[] pBuffer = new byte[32];
                 try
                 {
-                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
+                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, 0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
                     {
                         if ((pBuffer[0x04] != 0x00) || (pBuffer[0x05] != 0x00))
                         {
@@ -2182,7 +2182,7 @@ namespace elvoTor.Models
                     // This tries the second address only if 0xBA failed or returned zeros in bytes
                     // 4 and 5.
                     request[1] = 0x34;
-                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, (uint)0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
+                    if (BaDeviceIoControl(INDEX_GROUP, OFFSET_READ_DATA, request, 0x0c, pBuffer, 32, ref pBytesReturned, 0) == 0)
                     {
                         if ((pBuffer[0x04] != 0x00) || (pBuffer[0x05] != 0x00))
                         {
@@ -2294,7 +2294,7 @@ namespace elvoTor.Models
                     UInt64 newVal = 0;
                     ReadMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, i, ref tmp);
 
-                    if (((uint)tmp & 0x00000002) >> 1 == 0x01)
+                    if ((tmp & 0x00000002) >> 1 == 0x01)
                     {
                         // XOR clears bit 1 only because the test above has just shown it is set.
                         // All other bits are written back as they were read.
@@ -2307,12 +2307,11 @@ namespace elvoTor.Models
             public bool IsThrottlingSticky()
             {
                 UInt64 tmp = 0x00000000;
-                int proz = Environment.ProcessorCount;
                 ReadMSR(BiosAPI.CPUInfo.IA32_THERM_STATUS_MSR, 0, ref tmp);
 
                 // Bit 1 of IA32_THERM_STATUS on processor 0. Example: 0x00000002 gives true. A
                 // failed read leaves tmp at 0 and gives false.
-                tmp = (uint)tmp & 0x0000002;
+                tmp = tmp & 0x0000002;
                 tmp >>= 1;
                 if (tmp == 0x1)
                 {

@@ -195,7 +195,7 @@ namespace elvoTor.Models
                 // becomes 69.8 and shows as 69.
                 if (GlobalVars.TemperatureUnit.Contains("F"))
                 {
-                    t = (short)(((double)si.readVal.value * 1.8) + 32);
+                    t = (short)((si.readVal.value * 1.8) + 32);
                 }
                 value = $"{t} {GlobalVars.TemperatureUnit}";
             }

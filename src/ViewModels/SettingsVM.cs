@@ -263,8 +263,7 @@ namespace elvoTor.ViewModels
       // Cancel leaves the path unchanged.
       if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
       {
-        string strpath = dialog.FileName;
-        TxbReportPath = strpath.ToString();
+        TxbReportPath = dialog.FileName;
       }
     } 
     #endregion

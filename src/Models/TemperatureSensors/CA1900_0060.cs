@@ -190,7 +190,7 @@ namespace elvoTor.Models.TemperatureSensors
             {
                 if (Comport != null)
                 {
-                    CA19xx0060_SetLed((0x07));
+                    CA19xx0060_SetLed(0x07);
                     Thread.Sleep(100);
                     Comport.Close();
                     Comport.Dispose();
@@ -333,9 +333,9 @@ namespace elvoTor.Models.TemperatureSensors
                             }
                             else
                             {
-                                ushort rawValue = Convert.ToUInt16(b[i + 2]);
+                                ushort rawValue = b[i + 2];
                                 rawValue <<= 8;
-                                rawValue += Convert.ToByte(b[i + 1]);
+                                rawValue += b[i + 1];
                                 // Raw values from 0xF000 up are read as negative and the rest as
                                 // positive, then divided by 16 with truncation: 0x0191 (401) gives
                                 // 25, and 0xFF5E gives -(162/16) = -10.
@@ -372,9 +372,9 @@ namespace elvoTor.Models.TemperatureSensors
                                 // The low nibble of the configuration byte is the sensor address
                                 // written to the output.
                                 SensorAddresses[j] = Convert.ToByte(_sensorconfiguration & 0x0F);
-                                ushort rawValue = Convert.ToUInt16(b[i + 3]);
+                                ushort rawValue = b[i + 3];
                                 rawValue <<= 8;
-                                rawValue += Convert.ToByte(b[i + 2]);
+                                rawValue += b[i + 2];
                                 if (rawValue < 0xf000)
                                 {
                                     temperatur = rawValue / 16;
@@ -501,7 +501,7 @@ namespace elvoTor.Models.TemperatureSensors
             this.Error = true;
 
             this.ErrorText = String.Format("ERROR: receive message failed");
-            System.Console.WriteLine("ERROR: SerialPort recive error. Receive message failed"); ;
+            System.Console.WriteLine("ERROR: SerialPort recive error. Receive message failed");
             if (this.OnError != null) this.OnError(this, true, e.ToString());
 
         }
